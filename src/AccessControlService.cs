@@ -1,5 +1,4 @@
 using UnityEngine;
-using BackendAPI;
 using System;
 
 // Service responsible for checking access permissions in the current world.

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Events;
 using System.Collections.Generic;
-using BackendAPI.Contract;
+using static BackendAPI.Contract;
 
 // Service responsible for managing asset collections.
 public class AssetService : MonoBehaviour

@@ -31,6 +31,7 @@ public class NetCharacterController : NetworkBehaviour
     private int animatorParamVY;
     private int animatorParamWave;
 
+    [SerializeField]
     private TMP_Text text;
 
     public void Start()
@@ -153,7 +154,6 @@ public class NetCharacterController : NetworkBehaviour
 
     public void SetAvatarAlias(string alias)
     {
-        // text is never assigned in this class, so it must be set before this is called.
         text.text = alias;
     }
 

@@ -12,7 +12,7 @@ public class NewsItemsTemp : MonoBehaviour
     protected void Start()
     {
         // Fetched on a worker thread so the RSS download does not block the main thread.
-        string url = "https://news.example/rss";
+        string url = Services.Get().Config().Get<string>("news", "url");
         (new Thread(NewsItemsReader)).Start(url);
     }
 

@@ -386,7 +386,7 @@ public class ObjectEditor : NetworkBehaviour
         }
 
         Vector3 translation = new Vector3(fast ? 0.5f : 0.1f, 0, 0);
-        TransformTarget(translation, Quaternion.identity, Vector3.zero);
+        TransformTarget(translation, Quaternion.identity, Vector3.one);
     }
 
     public void MoveLeft(bool fast)
@@ -401,7 +401,7 @@ public class ObjectEditor : NetworkBehaviour
         }
 
         Vector3 translation = new Vector3(fast ? -0.5f : -0.1f, 0, 0);
-        TransformTarget(translation, Quaternion.identity, Vector3.zero);
+        TransformTarget(translation, Quaternion.identity, Vector3.one);
     }
 
     public bool SetTargetColor(Color color)
@@ -488,15 +488,14 @@ public class ObjectEditor : NetworkBehaviour
         NetworkObject targetObjectNetworkObject = targetObject.GetComponent<NetworkObject>();
         targetObjectNetworkObject.Spawn(true);
 
-        WorldObject worldObject = targetObject.GetComponent<WorldObject>();
-        worldObject.objectType.Value = WorldObject.WorldObjectType.Model;
+        ModelObject worldObject = targetObject.GetComponent<ModelObject>();
         worldObject.objectName.Value = name;
-        worldObject.objectCreator.Value = creator;
+        worldObject.creator.Value = creator;
 
-        worldObject.objectURL.Value = url;
-        worldObject.objectAudiosourceURL.Value = audiosourceURL;
-        worldObject.objectAudiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
-        worldObject.objectAudiosourceAssetID.Value = audiosourceAssetID;
+        worldObject.modelURL.Value = url;
+        worldObject.audiosourceURL.Value = audiosourceURL;
+        worldObject.audiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
+        worldObject.audiosourceAssetID.Value = audiosourceAssetID;
 
         ModelObjectSpawnedClientRpc(targetObject);
     }
@@ -532,18 +531,18 @@ public class ObjectEditor : NetworkBehaviour
         NetworkObject targetObjectNetworkObject = targetObject.GetComponent<NetworkObject>();
         targetObjectNetworkObject.Spawn(true);
 
-        WorldObject worldObject = targetObject.GetComponent<WorldObject>();
-        worldObject.objectType.Value = WorldObject.WorldObjectType.Primitive;
+        PrimObject worldObject = targetObject.GetComponent<PrimObject>();
+        worldObject.primType.Value = type;
         worldObject.objectName.Value = name;
-        worldObject.objectCreator.Value = creator;
+        worldObject.creator.Value = creator;
 
-        worldObject.objectPrimColor.Value = color;
-        worldObject.objectPrimTextureURL.Value = textureURI;
-        worldObject.objectPrimTextureAssetCollectionURL.Value = textureAssetCollectionURI;
-        worldObject.objectPrimTextureAssetID.Value = textureAssetID;
-        worldObject.objectAudiosourceURL.Value = audiosourceURL;
-        worldObject.objectAudiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
-        worldObject.objectAudiosourceAssetID.Value = audiosourceAssetID;
+        worldObject.primColor.Value = color;
+        worldObject.primTextureURL.Value = textureURI;
+        worldObject.textureAssetCollectionURL.Value = textureAssetCollectionURI;
+        worldObject.textureAssetID.Value = textureAssetID;
+        worldObject.audiosourceURL.Value = audiosourceURL;
+        worldObject.audiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
+        worldObject.audiosourceAssetID.Value = audiosourceAssetID;
 
         PrimObjectSpawnedClientRpc(targetObject);
     }
@@ -606,15 +605,11 @@ public class ObjectEditor : NetworkBehaviour
         GameObject targetGameObject = target;
 
         NetworkObject targetNetworkObject = targetGameObject.GetComponent<NetworkObject>();
-        WorldObject worldObject = targetNetworkObject.GetComponent<WorldObject>();
-        switch (worldObject.objectType.Value)
+        PrimObject worldObject = targetNetworkObject.GetComponent<PrimObject>();
+        if (worldObject != null)
         {
-            case WorldObject.WorldObjectType.Primitive:
-                worldObject.objectPrimColor.Value = color;
-                PrimColorSetClientRpc(targetNetworkObject, color);
-                break;
-            default:
-                break;
+            worldObject.primColor.Value = color;
+            PrimColorSetClientRpc(targetNetworkObject, color);
         }
     }
 
@@ -628,17 +623,13 @@ public class ObjectEditor : NetworkBehaviour
         GameObject targetGameObject = target;
 
         NetworkObject targetNetworkObject = targetGameObject.GetComponent<NetworkObject>();
-        WorldObject worldObject = targetNetworkObject.GetComponent<WorldObject>();
-        switch (worldObject.objectType.Value)
+        PrimObject worldObject = targetNetworkObject.GetComponent<PrimObject>();
+        if (worldObject != null)
         {
-            case WorldObject.WorldObjectType.Primitive:
-                worldObject.objectPrimTextureURL.Value = textureURL;
-                worldObject.objectPrimTextureAssetCollectionURL.Value = textureAssetCollectionURL;
-                worldObject.objectPrimTextureAssetID.Value = textureAssetID;
-                TextureSetClientRpc(targetNetworkObject, textureURL);
-                break;
-            default:
-                break;
+            worldObject.primTextureURL.Value = textureURL;
+            worldObject.textureAssetCollectionURL.Value = textureAssetCollectionURL;
+            worldObject.textureAssetID.Value = textureAssetID;
+            TextureSetClientRpc(targetNetworkObject, textureURL);
         }
     }
 
@@ -653,9 +644,9 @@ public class ObjectEditor : NetworkBehaviour
 
         NetworkObject targetNetworkObject = targetGameObject.GetComponent<NetworkObject>();
         WorldObject worldObject = targetNetworkObject.GetComponent<WorldObject>();
-        worldObject.objectAudiosourceURL.Value = audiosourceURL;
-        worldObject.objectAudiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
-        worldObject.objectAudiosourceAssetID.Value = audiosourceAssetID;
+        worldObject.audiosourceURL.Value = audiosourceURL;
+        worldObject.audiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
+        worldObject.audiosourceAssetID.Value = audiosourceAssetID;
         AudiosourceSetClientRpc(targetNetworkObject, audiosourceURL);
     }
 }

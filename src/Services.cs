@@ -162,16 +162,13 @@ public class Services : MonoBehaviour
             // The path is relative to the working directory.
             config = new ConfigurationService("client.conf");
             config.Refresh();
+            Application.targetFrameRate = config.Get<int>("platform", "framerate");
         }
         catch (Exception ex) {
             Debug.Log("SERVICES ERROR config error: " + ex.Source + " " + ex.Message);
             FireConfigError();
             return;
         }
-
-        // Outside the try, so a missing or non-integer framerate throws to the caller without
-        // firing ConfigError.
-        Application.targetFrameRate = config.Get<int>("platform", "framerate");
 
         try {
             api = new BackendAPI(config.Get<string>("backend", "uri"));

@@ -1,0 +1,7 @@
+/// <summary>
+/// Told when any of a world object's values changes.
+/// </summary>
+public interface WorldObjectListener
+{
+    void OnWorldObjectChanged(WorldObject worldObject);
+}

@@ -1,0 +1,28 @@
+-- The object table that PersistenceService reads and writes. Scale is text: the service reads it back as text.
+CREATE TABLE IF NOT EXISTS object (
+    uuid TEXT PRIMARY KEY,
+    name TEXT NOT NULL,
+    creator TEXT,
+    owner TEXT,
+    mimetype TEXT NOT NULL,
+    model_url TEXT,
+    texture_url TEXT,
+    translation_x REAL,
+    translation_y REAL,
+    translation_z REAL,
+    rotation_x REAL,
+    rotation_y REAL,
+    rotation_z REAL,
+    rotation_w REAL,
+    scale_x TEXT,
+    scale_y TEXT,
+    scale_z TEXT,
+    color_r REAL,
+    color_g REAL,
+    color_b REAL,
+    texture_asset_collection_url TEXT,
+    texture_asset_id TEXT,
+    audio_url TEXT,
+    audio_asset_collection_url TEXT,
+    audio_asset_id TEXT
+);
