@@ -4,6 +4,7 @@ using Unity.Netcode;
 using UnityEngine;
 using Xunit;
 
+[Collection("App")]
 public class AvatarTests
 {
     static void Hold(string keys, int frames)

@@ -12,10 +12,18 @@ using Debug = UnityEngine.Debug;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+// Every test class joins this collection, so the backends stop when the tests are done.
+[CollectionDefinition("App")]
+public class App : ICollectionFixture<App>, IDisposable
+{
+    public void Dispose() => Harness.StopAll();
+}
+
 public static class Harness
 {
-    public const int Port = 8766;
-    public const string Files = "http://127.0.0.1:8766/files/";
+    // A port of this run's own, so that no backend left by another run answers.
+    public static readonly int Port = 20000 + Environment.ProcessId % 20000;
+    public static readonly string Files = "http://127.0.0.1:" + Port + "/files/";
     public static readonly List<string> BackendLog = new List<string>();
     private static readonly Dictionary<int, Process> backends = new Dictionary<int, Process>();
 
@@ -24,8 +32,10 @@ public static class Harness
         string dir = Path.Combine(Path.GetTempPath(), "client-tests-" + Environment.ProcessId);
         Directory.CreateDirectory(dir);
         Environment.CurrentDirectory = dir;
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => backends.Keys.ToList().ForEach(StopBackend);
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => StopAll();
     }
+
+    public static void StopAll() => backends.Keys.ToList().ForEach(StopBackend);
 
     public static void StartBackend(int port, string dataFile = null)
     {
@@ -69,13 +79,13 @@ public static class Harness
         }
     }
 
-    public static void Conf(int port = Port, string framerate = "60", int maxdl = 0)
+    public static void Conf(int port = 0, string framerate = "60", int maxdl = 0)
     {
         if (!backends.ContainsKey(Port))
         {
             StartBackend(Port);
         }
-        File.WriteAllText("client.conf", "platform.framerate = " + framerate + "\nbackend.uri = http://127.0.0.1:" + port
+        File.WriteAllText("client.conf", "platform.framerate = " + framerate + "\nbackend.uri = http://127.0.0.1:" + (port == 0 ? Port : port)
             + "/\nnet.maxdl = " + maxdl + "\ninstall.title = Test World\nnews.url = " + Files + "news.xml\n");
     }
 

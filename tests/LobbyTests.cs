@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+[Collection("App")]
 public class LobbyTests
 {
     [Fact]

@@ -6,6 +6,7 @@ using GLTFast;
 using UnityEngine;
 using Xunit;
 
+[Collection("App")]
 public class PartsTests
 {
     [Fact]

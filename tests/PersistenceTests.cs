@@ -5,6 +5,7 @@ using Mono.Data.Sqlite;
 using UnityEngine;
 using Xunit;
 
+[Collection("App")]
 public class PersistenceTests
 {
     static PersistenceService NewDatabase()

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
+[Collection("App")]
 public class ResourceTests
 {
     static void Start(int maxdl = 0)

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
+[Collection("App")]
 public class StartupTests
 {
     [Fact]
@@ -24,7 +25,7 @@ public class StartupTests
     [InlineData("other version", "This client version is unsupported.")]
     public void StartUp_Failures_ShowTheBootstrapMessage(string fault, string message)
     {
-        Harness.Conf(fault == "backend down" ? 8769 : fault == "other version" ? 8768 : Harness.Port, fault == "bad framerate" ? "fast" : "60");
+        Harness.Conf(fault == "backend down" ? Harness.Port + 3 : fault == "other version" ? Harness.Port + 2 : Harness.Port, fault == "bad framerate" ? "fast" : "60");
         if (fault == "no client.conf")
         {
             File.Delete("client.conf");
@@ -33,7 +34,7 @@ public class StartupTests
         {
             Directory.CreateDirectory("v5");
             File.WriteAllText("v5/data.json", File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "data.json")).Replace("\"4.1.2\"", "\"5.0.0\""));
-            Harness.StartBackend(8768, "v5/data.json");
+            Harness.StartBackend(Harness.Port + 2, "v5/data.json");
         }
         try
         {
@@ -46,7 +47,7 @@ public class StartupTests
         {
             if (fault == "other version")
             {
-                Harness.StopBackend(8768);
+                Harness.StopBackend(Harness.Port + 2);
             }
         }
     }
@@ -54,8 +55,8 @@ public class StartupTests
     [Fact]
     public void Onboarding_FollowsTheBackendGoingDownAndUp()
     {
-        Harness.StartBackend(8767);
-        Harness.Conf(8767);
+        Harness.StartBackend(Harness.Port + 1);
+        Harness.Conf(Harness.Port + 1);
         Harness.Boot();
         Assert.True(Harness.Until(() => EngineLoop.CurrentScene == "Onboarding"));
         Assert.True(Harness.Active("EntryPointUI"));
@@ -63,13 +64,13 @@ public class StartupTests
         Assert.False(Harness.Active("ServiceUnavailableUI"));
         Assert.True(Scenes.Video.isPlaying);
 
-        Harness.StopBackend(8767);
+        Harness.StopBackend(Harness.Port + 1);
         Assert.True(Harness.Until(() => Harness.Active("ServiceUnavailableUI")));
         Assert.False(Harness.Active("LoginUI"));
         Assert.False(Scenes.Video.isPlaying);
 
-        Harness.StartBackend(8767);
+        Harness.StartBackend(Harness.Port + 1);
         Assert.True(Harness.Until(() => Harness.Active("LoginUI")));
-        Harness.StopBackend(8767);
+        Harness.StopBackend(Harness.Port + 1);
     }
 }

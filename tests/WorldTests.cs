@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
+[Collection("App")]
 public class WorldTests
 {
     static void Frames(int count)
