@@ -3,22 +3,6 @@ using System;
 
 namespace Unity.Collections
 {
-    public struct FixedString32Bytes : IEquatable<FixedString32Bytes>
-    {
-        readonly string value;
-        public FixedString32Bytes(string source) { value = source; }
-        public string Value => value ?? "";
-        public int Length => Value.Length;
-        public bool IsEmpty => Value.Length == 0;
-        public static implicit operator FixedString32Bytes(string s) => new FixedString32Bytes(s);
-        public static bool operator ==(FixedString32Bytes a, FixedString32Bytes b) => a.Value == b.Value;
-        public static bool operator !=(FixedString32Bytes a, FixedString32Bytes b) => a.Value != b.Value;
-        public bool Equals(FixedString32Bytes other) => Value == other.Value;
-        public override bool Equals(object obj) => obj is FixedString32Bytes other && Equals(other);
-        public override int GetHashCode() => Value.GetHashCode();
-        public override string ToString() => Value;
-    }
-
     public struct FixedString64Bytes : IEquatable<FixedString64Bytes>
     {
         readonly string value;
@@ -31,22 +15,6 @@ namespace Unity.Collections
         public static bool operator !=(FixedString64Bytes a, FixedString64Bytes b) => a.Value != b.Value;
         public bool Equals(FixedString64Bytes other) => Value == other.Value;
         public override bool Equals(object obj) => obj is FixedString64Bytes other && Equals(other);
-        public override int GetHashCode() => Value.GetHashCode();
-        public override string ToString() => Value;
-    }
-
-    public struct FixedString128Bytes : IEquatable<FixedString128Bytes>
-    {
-        readonly string value;
-        public FixedString128Bytes(string source) { value = source; }
-        public string Value => value ?? "";
-        public int Length => Value.Length;
-        public bool IsEmpty => Value.Length == 0;
-        public static implicit operator FixedString128Bytes(string s) => new FixedString128Bytes(s);
-        public static bool operator ==(FixedString128Bytes a, FixedString128Bytes b) => a.Value == b.Value;
-        public static bool operator !=(FixedString128Bytes a, FixedString128Bytes b) => a.Value != b.Value;
-        public bool Equals(FixedString128Bytes other) => Value == other.Value;
-        public override bool Equals(object obj) => obj is FixedString128Bytes other && Equals(other);
         public override int GetHashCode() => Value.GetHashCode();
         public override string ToString() => Value;
     }

@@ -3,23 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-
-    public class UnityEvent
-    {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
-        public void Invoke()
-        {
-            foreach (UnityAction call in listeners.ToArray())
-            {
-                call();
-            }
-        }
-    }
 
     public class UnityEvent<T0>
     {
@@ -46,20 +30,14 @@ namespace UnityEngine.UI
 
     public class Image : Graphic { }
 
-    public class Button : MonoBehaviour
-    {
-        public Events.UnityEvent onClick = new Events.UnityEvent();
-    }
-
     public abstract class LayoutGroup : MonoBehaviour { }
 
     public class VerticalLayoutGroup : LayoutGroup { }
 
+    /// <summary>Nothing is laid out here.</summary>
     public static class LayoutRebuilder
     {
-        /// <summary>Host side: how many rebuilds were asked for.</summary>
-        public static int Rebuilds;
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) => Rebuilds++;
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 }
 
@@ -120,8 +98,7 @@ namespace UnityEngine.EventSystems
 
     public enum EventTriggerType
     {
-        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll,
-        UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
+        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick
     }
 
     public class EventTrigger : MonoBehaviour
