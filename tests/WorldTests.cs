@@ -1,4 +1,5 @@
 // J6 enter a world, J7 access control, J8 create objects, J9 edit objects.
+using System.Threading;
 using GLTFast;
 using TMPro;
 using UnityEngine;
@@ -33,10 +34,11 @@ public class WorldTests
     public void Access_IsSyncedAgainEveryTenSeconds()
     {
         Harness.ToWorld();
+        Thread.Sleep(200);
         int before = Harness.Requests("/me/access/world/w-plaza");
-        // Twenty game seconds and two frames hold exactly two periods of ten seconds and a frame.
-        Frames(2 * 601);
-        Harness.Until(() => Harness.Requests("/me/access/world/w-plaza") == before + 2, 2f);
+        // Ten seconds of 1/60 s frames are 600 frames: any 1200 frames in a row hold two syncs.
+        Frames(2 * 600);
+        Thread.Sleep(500);
         Assert.Equal(before + 2, Harness.Requests("/me/access/world/w-plaza"));
     }
 
