@@ -31,6 +31,8 @@ public class ResourceTests
         Uri local = Wait(Services.Get().ResourceCache().GetResourceURI(png, null));
         Assert.True(local.IsFile);
         Assert.True(File.Exists(local.LocalPath));
+        // The backend logs a request after answering it.
+        Assert.True(Harness.Until(() => Harness.Requests("/files/blank.png" + query) == 1));
         Assert.Equal(local, Wait(Services.Get().ResourceCache().GetResourceURI(png, null)));
         Assert.Equal(1, Harness.Requests("/files/blank.png" + query));
 
