@@ -12,7 +12,7 @@ public class GameState : NetworkBehaviour
     {
         if (inst == null)
         {
-            inst = new GameState();
+            inst = new GameObject("GameState").AddComponent<GameState>();
         }
         return inst;
 

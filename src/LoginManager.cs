@@ -36,6 +36,13 @@ public class LoginManager : MonoBehaviour, AuthListener
 		// text.
 		Services.Get().User().AddAuthListener(this);
 	}
+
+	// Called when this screen is destroyed, such as when the lobby scene loads; it hears no more
+	// auth events.
+	public void OnDestroy()
+	{
+		Services.Get().User().RemoveAuthListener(this);
+	}
 	
 	// Called when the user presses the login button in the login dialog.
 	public void OnLoginButtonClick()

@@ -189,6 +189,11 @@ public class NetCharacterController : NetworkBehaviour
             // owned by client 0.
             if (networkBehaviour.IsServer)
             {
+                // The client side skips owners, so a host runs its own avatar's action here.
+                if (networkBehaviour.IsLocalPlayer)
+                {
+                    Action();
+                }
                 InvokeActionOnClient(0);
             }
             else

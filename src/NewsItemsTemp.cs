@@ -31,16 +31,21 @@ public class NewsItemsTemp : MonoBehaviour
             // Headlines appear only once more than two items exist; with two or fewer it keeps
             // showing the waiting text.
             if (items.Count > 2) {
-                // Throws if pubDate is null or in a format DateTime cannot parse.
-                GUILayout.Label("<color='#AAAAAA'>" +  DateTime.Parse(items[0].pubDate).ToString("f") + "</color> " + items[0].title);
-                GUILayout.Label("<color='#AAAAAA'>" +  DateTime.Parse(items[1].pubDate).ToString("f") + "</color> " + items[1].title);
-                GUILayout.Label("<color='#AAAAAA'>" +  DateTime.Parse(items[2].pubDate).ToString("f") + "</color> " + items[2].title);
+                GUILayout.Label("<color='#AAAAAA'>" +  FormatDate(items[0].pubDate) + "</color> " + items[0].title);
+                GUILayout.Label("<color='#AAAAAA'>" +  FormatDate(items[1].pubDate) + "</color> " + items[1].title);
+                GUILayout.Label("<color='#AAAAAA'>" +  FormatDate(items[2].pubDate) + "</color> " + items[2].title);
             } else {
                 GUILayout.Label("<color='#AAAAAA'>Fetching, please wait...</color>");
             }
         }
         GUILayout.EndVertical();
         GUILayout.EndArea();
+    }
+
+    // The date as the feed gave it when it is missing or cannot be parsed.
+    private static string FormatDate(string pubDate)
+    {
+        return DateTime.TryParse(pubDate, out DateTime date) ? date.ToString("f") : pubDate;
     }
 
     private void NewsItemsReader(object url)

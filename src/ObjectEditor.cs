@@ -212,10 +212,7 @@ public class ObjectEditor : NetworkBehaviour
         Transform cameraTransform = Camera.main.transform;
         worldPosition = cameraTransform.parent.TransformPoint(Vector3.forward * 3f);
 
-        cameraTransform.rotation.ToAngleAxis(out float angle, out Vector3 axis);
-        axis.x = 0;
-        axis.z = 0;
-        Quaternion worldRotation = Quaternion.AngleAxis(angle, axis);
+        Quaternion worldRotation = Quaternion.Euler(0f, cameraTransform.rotation.eulerAngles.y, 0f);
 
         SpawnModel(
             url,
@@ -284,10 +281,7 @@ public class ObjectEditor : NetworkBehaviour
         Transform cameraTransform = Camera.main.transform;
         worldPosition = cameraTransform.parent.TransformPoint(Vector3.forward * 3f);
 
-        cameraTransform.rotation.ToAngleAxis(out float angle, out Vector3 axis);
-        axis.x = 0;
-        axis.z = 0;
-        Quaternion worldRotation = Quaternion.AngleAxis(angle, axis);
+        Quaternion worldRotation = Quaternion.Euler(0f, cameraTransform.rotation.eulerAngles.y, 0f);
 
         SpawnPrim(
             type,

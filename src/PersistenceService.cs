@@ -134,16 +134,16 @@ public class PersistenceService : MonoBehaviour
     {
         Debug.Log("################ FetchAllObjects BEGIN");
 
-        var dbConnection = new SqliteConnection("URI=file:test.db");
+        using var dbConnection = new SqliteConnection("URI=file:test.db");
 
         dbConnection.Open();
 
-        var dbCommand = dbConnection.CreateCommand();
+        using var dbCommand = dbConnection.CreateCommand();
 
         dbCommand.CommandType = CommandType.Text;
         dbCommand.CommandText = "SELECT * FROM object;";
 
-        var reader = dbCommand.ExecuteReader();
+        using var reader = dbCommand.ExecuteReader();
 
         while (reader.Read())
         {
@@ -263,9 +263,7 @@ public class PersistenceService : MonoBehaviour
     {
         Debug.Log("################ ObjectQuery BEGIN");
 
-        // Unlike FetchAllObjects, this closes its connection, though only if no exception escapes
-        // before Close.
-        var dbConnection = new SqliteConnection("URI=file:test.db");
+        using var dbConnection = new SqliteConnection("URI=file:test.db");
 
         dbConnection.Open();
 
@@ -302,7 +300,7 @@ public class PersistenceService : MonoBehaviour
         dbCommand.Parameters.AddWithValue("audio_asset_collection_url", audio_asset_collection_url);
         dbCommand.Parameters.AddWithValue("audio_asset_id", audio_asset_id);
 
-        // SQL errors are only logged; callers cannot tell that a create, update or delete failed.
+        // SQL errors are logged and passed on to the caller.
         try
         {
             // Zero affected rows, such as an update or delete for an unknown uuid, does not count
@@ -314,6 +312,7 @@ public class PersistenceService : MonoBehaviour
         catch (Exception exc)
         {
             Debug.LogException(exc);
+            throw;
         }
 
         dbConnection.Close();
@@ -346,7 +345,7 @@ public class PersistenceService : MonoBehaviour
 
         dbCommand.Parameters.AddWithValue("creator", avatarID);
 
-        // Unlike the object queries, exceptions here propagate to the caller.
+        // Exceptions here propagate to the caller.
         int result = dbCommand.ExecuteNonQuery();
 
         Debug.Log(string.Format("################ Result: {0}", result));

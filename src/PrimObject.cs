@@ -111,6 +111,7 @@ public class PrimObject : WorldObject
 	// Called when color has changed.
 	private void OnColorChanged(Color oldValue, Color newValue)
 	{
+		GetComponent<MeshRenderer>().material.color = newValue;
 		FireWorldObjectChanged();
 	}
 	
@@ -130,9 +131,14 @@ public class PrimObject : WorldObject
 			System.Uri real_uri = await Services.Get().ResourceCache().GetResourceURI(uri, Services.Get().User().GetToken());
 			Texture2D tex = await Services.Get().ResourceLoader().LoadTexture2D(real_uri);
 
+			// A load overtaken by a later URL change leaves the texture to that change.
+			if(primTextureURL.Value.ToString() != uri_string)
+			{
+				return;
+			}
+
 			// Put it on the material
 			MeshRenderer r = GetComponent<MeshRenderer>();
-			// If two URL changes overlap, whichever load finishes last sets the texture.
 			r.material.mainTexture = tex;
 		}
 	}

@@ -206,13 +206,19 @@ public class Services : MonoBehaviour
     }
 
     /// <summary>
-    /// Outside the InitServices try, so a throw from WorldService.Initialize skips
-    /// ServiceInitError.
+    /// A throw from WorldService.Initialize fires ServiceInitError, as one from InitServices does.
     /// </summary>
     protected void InitWorlds()
     {
-        worlds = GetComponent<WorldService>();
-        worlds.Initialize(api);
+        try {
+            worlds = GetComponent<WorldService>();
+            worlds.Initialize(api);
+        }
+        catch (Exception ex) {
+            Debug.LogException(ex);
+            FireServiceInitError(ex);
+            return;
+        }
 
         InitServices();
     }

@@ -27,6 +27,11 @@ public class UserService : MonoBehaviour
         listeners.Add(listener);
     }
 
+    public void RemoveAuthListener(AuthListener listener)
+    {
+        listeners.Remove(listener);
+    }
+
     public BackendAPI.Contract.UserInfo GetCurrentUser()
     {
         return user;

@@ -104,6 +104,12 @@ public class WorldObject : NetworkBehaviour
 			// and played from the start.
 			System.Uri real_uri = await Services.Get().ResourceCache().GetResourceURI(uri, Services.Get().User().GetToken());
 			AudioClip clip = await Services.Get().ResourceLoader().LoadAudioClip(real_uri);
+
+			// A load overtaken by a later URL change leaves the clip to that change.
+			if(audiosourceURL.Value.ToString() != uri_string)
+			{
+				return;
+			}
 			
 			// Play it
 			AudioSource a = GetComponent<AudioSource>();

@@ -86,7 +86,7 @@ public static class Harness
             StartBackend(Port);
         }
         File.WriteAllText("client.conf", "platform.framerate = " + framerate + "\nbackend.uri = http://127.0.0.1:" + (port == 0 ? Port : port)
-            + "/\nnet.maxdl = " + maxdl + "\ninstall.title = Test World\nnews.url = " + Files + "news.xml\n");
+            + "/\nnet.maxdl = " + maxdl + "\ninstall.title = Test World\nnews.url = http://127.0.0.1:" + (port == 0 ? Port : port) + "/files/news.xml\n");
     }
 
     // Starts the program at scene Init, as the engine does.
@@ -132,16 +132,16 @@ public static class Harness
         }
     }
 
-    public static void ToLogin(string avatar = "NetCharacterController")
+    public static void ToLogin(string avatar = "NetCharacterController", int port = 0)
     {
-        Conf();
+        Conf(port);
         Boot(avatar);
         Assert.True(Until(() => Active("LoginUI")), "login screen");
     }
 
-    public static void ToLobby(string email = "alice@example.com", string password = "alice123", string avatar = "NetCharacterController")
+    public static void ToLobby(string email = "alice@example.com", string password = "alice123", string avatar = "NetCharacterController", int port = 0)
     {
-        ToLogin(avatar);
+        ToLogin(avatar, port);
         Do("login " + email + " " + password);
         Assert.True(Until(() => EngineLoop.CurrentScene == "Lobby" && Scenes.WorldList.childCount == 3), "lobby");
     }

@@ -1,4 +1,6 @@
 // J3 log in, J4 world list and join, J5 lobby news.
+using System;
+using System.IO;
 using System.Linq;
 using TMPro;
 using Unity.Netcode.Transports.UTP;
@@ -28,6 +30,13 @@ public class LobbyTests
         Assert.Equal("Logged in as Alice", ToastNotification.Last);
         Assert.True(Harness.Until(() => EngineLoop.CurrentScene == "Lobby"));
         Assert.Equal("alice@example.com", Services.Get().User().GetCurrentUser().GetUId());
+
+        // The login screen went with its scene, so a later login no longer reaches it.
+        ToastNotification.Last = null;
+        var user = Services.Get().User().GetCurrentUser();
+        Services.Get().User().Login("alice@example.com", "alice123");
+        Assert.True(Harness.Until(() => Services.Get().User().GetCurrentUser() != user));
+        Assert.Null(ToastNotification.Last);
     }
 
     [Fact]
@@ -71,5 +80,27 @@ public class LobbyTests
         Assert.EndsWith("</color> New benches in the Garden", GUILayout.Labels[2]);
         Assert.EndsWith("</color> Docks closed for repairs", GUILayout.Labels[3]);
         Assert.Contains("2026", GUILayout.Labels[1]);
+    }
+
+    [Fact]
+    public void LobbyNews_ShowsAnUndatedHeadlineWithoutADate()
+    {
+        int port = Harness.Port + 4;
+        Directory.CreateDirectory("undated/files");
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "data.json"), "undated/data.json", true);
+        File.WriteAllText("undated/files/news.xml", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "files", "news.xml"))
+            .Replace("<pubDate>Mon, 07 Dec 2026 10:00:00 GMT</pubDate>", ""));
+        Harness.StartBackend(port, "undated/data.json");
+        try
+        {
+            Harness.ToLobby(port: port);
+            Assert.True(Harness.Until(() => GUILayout.Labels.Count == 4));
+            Assert.Equal("<color='#AAAAAA'></color> Plaza reopens after maintenance", GUILayout.Labels[1]);
+            Assert.Contains("2026", GUILayout.Labels[2]);
+        }
+        finally
+        {
+            Harness.StopBackend(port);
+        }
     }
 }

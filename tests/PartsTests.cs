@@ -38,6 +38,15 @@ public class PartsTests
     }
 
     [Fact]
+    public void GameState_IsOneSharedInstanceOnAnObject()
+    {
+        EngineLoop.Reset();
+        GameState state = GameState.GetGameState();
+        Assert.NotNull(state.gameObject);
+        Assert.Same(state, GameState.GetGameState());
+    }
+
+    [Fact]
     public void Notifications_ShowToastsByStyle()
     {
         var notifications = new GameObject("Notifications").AddComponent<NotificationsService>();

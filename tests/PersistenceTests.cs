@@ -1,4 +1,5 @@
 // J11 persistence: the object table in test.db through PersistenceService.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Mono.Data.Sqlite;
@@ -61,6 +62,8 @@ public class PersistenceTests
         prim.transform.localPosition = new Vector3(1f, 2f, 3f);
         service.UpdateObject(prim);
         Assert.Equal("(1.00, 2.00, 3.00)", Rows(service)[0][7]);
+        // A read that fails part way leaves the file free for the next write.
+        Assert.Throws<InvalidOperationException>(() => service.FetchAllObjects((_, _, _, _, _, _, _, _, _, _, _, _, _, _) => throw new InvalidOperationException()));
         service.DeleteObject(prim);
         Assert.Equal(new[] { "u-2" }, Rows(service).ConvertAll(r => r[0]));
     }

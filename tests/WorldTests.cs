@@ -126,6 +126,9 @@ public class WorldTests
         Harness.Do("color 1 0 0", "texture " + Harness.Files + "blank.png", "audio " + Harness.Files + "tone.wav");
         Material material = box.GetComponent<MeshRenderer>().material;
         Assert.Equal(Color.red, material.color);
+        // A colour that the world server sets by itself shows as well.
+        box.GetComponent<PrimObject>().primColor.Value = Color.blue;
+        Assert.Equal(Color.blue, material.color);
         Assert.True(Harness.Until(() => material.mainTexture != null && box.GetComponent<AudioSource>().isPlaying));
         Assert.Equal(64, material.mainTexture.width);
         Assert.Equal(32, material.mainTexture.height);
