@@ -85,8 +85,9 @@ public static class Harness
         {
             StartBackend(Port);
         }
-        File.WriteAllText("client.conf", "platform.framerate = " + framerate + "\nbackend.uri = http://127.0.0.1:" + (port == 0 ? Port : port)
-            + "/\nnet.maxdl = " + maxdl + "\ninstall.title = Test World\nnews.url = http://127.0.0.1:" + (port == 0 ? Port : port) + "/files/news.xml\n");
+        string backend = "http://127.0.0.1:" + (port == 0 ? Port : port) + "/";
+        File.WriteAllText("client.conf", "platform.framerate = " + framerate + "\nbackend.uri = " + backend
+            + "\nnet.maxdl = " + maxdl + "\ninstall.title = Test World\nnews.url = " + backend + "files/news.xml\n");
     }
 
     // Starts the program at scene Init, as the engine does.
