@@ -334,7 +334,7 @@ public class PersistenceService : MonoBehaviour
 
         Debug.Log("################ " + avatarID + " " + worldOwnerID);
 
-        var dbConnection = new SqliteConnection("URI=file:test.db");
+        using var dbConnection = new SqliteConnection("URI=file:test.db");
 
         dbConnection.Open();
 
