@@ -1,4 +1,4 @@
-// J12 avatars: each avatar controller of the player prefab, another user's avatar, and the camera.
+// Avatars: each avatar controller of the player prefab, another user's avatar, and the camera.
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// J3 log in, J4 world list and join, J5 lobby news.
+// Log in, world list and join, lobby news.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// J13 small parts, and the configuration rules that start-up rests on.
+// Small parts, and the configuration rules that start-up rests on.
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;

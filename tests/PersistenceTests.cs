@@ -1,4 +1,4 @@
-// J11 persistence: the object table in test.db through PersistenceService.
+// Persistence: the object table in test.db through PersistenceService.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// J10 resources: the cache, the download manager and the loader, as the world objects use them.
+// Resources: the cache, the download manager and the loader, as the world objects use them.
 using System;
 using System.Diagnostics;
 using System.IO;

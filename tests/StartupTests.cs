@@ -1,4 +1,4 @@
-// J1 start-up and J2 backend status in onboarding.
+// Start-up and backend status in onboarding.
 using System.IO;
 using TMPro;
 using UnityEngine;

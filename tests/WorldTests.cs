@@ -1,4 +1,4 @@
-// J6 enter a world, J7 access control, J8 create objects, J9 edit objects.
+// Enter a world, access control, create objects, edit objects.
 using System.Threading;
 using GLTFast;
 using TMPro;
