@@ -50,16 +50,16 @@ public class WorldObject : NetworkBehaviour
 		gameObject.name = objectName.Value.ToString();
 
 		// Each variable change notifies every registered listener with this object.
-		objectUUID.OnValueChanged += (previousValuea, newValue) => FireWorldObjectChanged();
-		objectName.OnValueChanged += (previousValuea, newValue) => FireWorldObjectChanged();
-		creator.OnValueChanged += (previousValuea, newValue) => FireWorldObjectChanged();
-		owner.OnValueChanged += (previousValuea, newValue) => FireWorldObjectChanged();
+		objectUUID.OnValueChanged += (previousValue, newValue) => FireWorldObjectChanged();
+		objectName.OnValueChanged += (previousValue, newValue) => FireWorldObjectChanged();
+		creator.OnValueChanged += (previousValue, newValue) => FireWorldObjectChanged();
+		owner.OnValueChanged += (previousValue, newValue) => FireWorldObjectChanged();
 
-		audiosourceAssetCollectionURL.OnValueChanged += (previousValuea, newValue) => FireWorldObjectChanged();
-		audiosourceAssetID.OnValueChanged += (previousValuea, newValue) => FireWorldObjectChanged();
+		audiosourceAssetCollectionURL.OnValueChanged += (previousValue, newValue) => FireWorldObjectChanged();
+		audiosourceAssetID.OnValueChanged += (previousValue, newValue) => FireWorldObjectChanged();
 		// Only the audio URL triggers a reload; the collection URL and asset ID just notify
 		// listeners.
-		audiosourceURL.OnValueChanged += (previousValuea, newValue) => {UpdateAudiosource(); FireWorldObjectChanged();};
+		audiosourceURL.OnValueChanged += (previousValue, newValue) => {UpdateAudiosource(); FireWorldObjectChanged();};
 
 		// Audio set at spawn time does not fire OnValueChanged, so it is loaded here explicitly.
 		UpdateAudiosource();
