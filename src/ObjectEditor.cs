@@ -358,7 +358,6 @@ public class ObjectEditor : NetworkBehaviour
             return;
         }
 
-        string sender = Services.Get().User().GetCurrentUser().email;
         if (!Services.Get().AccessControl().CanEditWorldObject(target.GetComponent<WorldObject>()))
         {
             Services.Get().Notifications().Error("You do not have permission to edit " + target.GetComponent<WorldObject>().objectName.Value.ToString());
