@@ -578,7 +578,7 @@ public class ObjectEditor : NetworkBehaviour
         GameObject targetGameObject = target;
 
         NetworkObject targetNetworkObject = targetGameObject.GetComponent<NetworkObject>();
-        targetNetworkObject.gameObject.GetComponent<NetworkObject>().Despawn();
+        targetNetworkObject.Despawn();
     }
 
     [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Everyone)]
