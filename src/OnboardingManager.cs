@@ -41,9 +41,8 @@ public class OnboardingManager : MonoBehaviour, BackendService.BackendStateListe
 		long then = System.DateTime.Now.Ticks;
 		yield return new WaitForSecondsRealtime(0.1f);
 		BackendService backend = Services.Get().Backend();
-		// DateTime ticks are 100 ns each, so 5 × 10,000,000 ticks is 5 seconds; the loop exits
-		// early once the backend is up.
-		while(!backend.IsUp() && System.DateTime.Now.Ticks - then < 5f * 10000000f)
+		// The loop exits early once the backend is up.
+		while(!backend.IsUp() && System.DateTime.Now.Ticks - then < 5f * System.TimeSpan.TicksPerSecond)
 		{
 			yield return new WaitForSecondsRealtime(1f);
 		}
