@@ -68,7 +68,7 @@ public class AccessControlService : MonoBehaviour
 		String worldID = Services.Get().Worlds().world.GetUUID();
 		Debug.Log("ACCESS_CONTROL syncing access for " + worldID);
 		// Failures are only logged, so access keeps its previous value.
-		api.GetWorldAccess(userToken, worldID, OnGetWorldAccessSuccess, (long a, string b, string c) => {Debug.Log(a + " " + b + " " + c);});
+		api.GetWorldAccess(userToken, worldID, OnGetWorldAccessSuccess, (long code, string message, string error) => {Debug.Log(code + " " + message + " " + error);});
 	}
 	
 	// True if we can delete the given world object.
