@@ -69,7 +69,7 @@ public class BackendService : MonoBehaviour {
     private class Pinger {
 
         public static long MIN_PERIOD = 1;
-        private static long TICKS_IN_SECOND = 10000000;
+        private static long TICKS_IN_SECOND = TimeSpan.TicksPerSecond;
 
         private readonly BackendAPI api;
         private readonly long period;
