@@ -164,8 +164,7 @@ public class NetCharacterController : NetworkBehaviour
 
     public void SetColor(float r, float g, float b)
     {
-        var color = new Color(r, g, b);
-        SetAvatarColor(color);
+        SetAvatarColor(new Color(r, g, b));
     }
 
     /// <summary>
